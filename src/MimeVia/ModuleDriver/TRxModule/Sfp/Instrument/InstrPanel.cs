@@ -8,7 +8,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Agilent.ModularInstruments.Common.Sfp;
-using Agilent.ModularInstruments.Core.Sfp;
 using Agilent.ModularInstruments.Core.SharedSfp.Models;
 using Agilent.ModularInstruments.Core.SharedSfp.Panels;
 using Agilent.MimeVia.ModuleDriver.TRxModule.Sfp.Panels;

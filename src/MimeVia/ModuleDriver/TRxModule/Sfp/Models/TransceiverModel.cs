@@ -5,10 +5,8 @@
 using System.Windows;
 using Agilent.ModularInstruments.Common.Sfp;
 using Agilent.ModularInstruments.Common.Sfp.Ivi;
-using Agilent.ModularInstruments.Common.Sfp.Log;
 using Agilent.ModularInstruments.Core.SharedSfp.Models;
 using Agilent.ModularInstruments.Core.SharedSfp.Panels;
-using Com.Agilent.Mypal.Interop;
 using Microsoft.Win32;
 
 namespace Agilent.MimeVia.ModuleDriver.TRxModule.Sfp.Models

@@ -6,14 +6,11 @@ using System.Windows;
 using System.Windows.Controls;
 using Agilent.ModularInstruments.Common.Sfp;
 using Agilent.ModularInstruments.Common.Sfp.Ivi;
-using Agilent.ModularInstruments.Core.Sfp;
 using Agilent.ModularInstruments.Core.SharedSfp;
-using Agilent.ModularInstruments.Core.SharedSfp.Helpers;
 using Agilent.ModularInstruments.Core.SharedSfp.Models;
 using Agilent.ModularInstruments.Core.SharedSfp.Panels;
 using Agilent.MimeVia.ModuleDriver.TRxModule.Sfp.Helpers;
 using Agilent.MimeVia.ModuleDriver.TRxModule.Sfp.Models;
-using Com.Agilent.Mypal.Interop;
 
 namespace Agilent.MimeVia.ModuleDriver.TRxModule.Sfp.Panels
 {
