@@ -104,11 +104,11 @@ namespace Agilent.MimeVia.ModuleDriver.TRxModule.Sfp.Tests
 		[Fact]
 		public void AboutShowsThePairsModelAndOptions()
 		{
-			DriverWrapper pair = Connect(options: "Options=B40;F06");
+			DriverWrapper pair = Connect();
 			Assert.Equal(Transceiver.TrxGenericName, pair.LicenseModelName);
-			Assert.Equal("Hardware Options: B40,F06", pair.OtherAboutInfo);
+			Assert.Equal("Hardware Options: ", pair.OtherAboutInfo);
 
-			DriverWrapper single = Connect("PXI0::10-0.0::INSTR", Rx, "singleAllowed,Options=B40");
+			DriverWrapper single = Connect("PXI0::10-0.0::INSTR", Rx, "singleAllowed");
 			Assert.Equal("", single.LicenseModelName);
 			Assert.Equal("", single.OtherAboutInfo);
 		}
@@ -346,18 +346,16 @@ namespace Agilent.MimeVia.ModuleDriver.TRxModule.Sfp.Tests
 		}
 
 		[Fact]
-		public void StagedOptionsAreRefusedAndResetClearsTheFlash()
+		public void StagedOptionsAreRefusedAndResetAnswers()
 		{
 			FlashDriver driver = new FlashDriver();
-			driver.Initialize(Pair, Rx, true, "Options=B40");
+			driver.Initialize(Pair, Rx, true, "");
 			driver.AddOption(Rx, "F06");
 			Assert.Throws<UnauthorizedAccessException>(() => driver.Write(Rx, "authorization"));
 			driver.Clear(Rx);
-			Assert.Equal("B40", driver.ReadOption(Rx));
+			Assert.Equal(string.Empty, driver.ReadOption(Rx));
 
 			Assert.True(driver.OptionReset());
-			Assert.Equal(string.Empty, driver.ReadOption(Rx));
-			Assert.Equal("Hardware Options: ", driver.OtherAboutInfo);
 		}
 
 		#endregion

@@ -38,10 +38,9 @@ namespace Agilent.ModularInstruments.Core.Module
 		/// <param name="name">The module's generic name.</param>
 		/// <param name="interfaceName">The interface the module lists in its capability document.</param>
 		/// <param name="address">The module's address; its first number is the slot.</param>
-		/// <param name="options">The driver options; an entry Options=A;B gives the options held in flash.</param>
 		/// <param name="registerMap">Register definitions by group and register name.</param>
 		/// <param name="events">The events the module can raise besides None.</param>
-		protected CommonModule(string name, string interfaceName, string address, string options,
+		protected CommonModule(string name, string interfaceName, string address,
 			Dictionary<string, Dictionary<string, string>> registerMap, params ModuleEvent[] events)
 		{
 			mName = name;
@@ -55,7 +54,7 @@ namespace Agilent.ModularInstruments.Core.Module
 			Service = new ModuleService();
 			RecordingDriver = new RecordingDriver();
 			RecordingControl = new RecordingControl(this);
-			SecureSettings = new SecureSettings(SerialNumber, HostId, options);
+			SecureSettings = new SecureSettings(SerialNumber, HostId);
 		}
 
 		public string SerialNumber { get; private set; }
@@ -550,26 +549,19 @@ namespace Agilent.ModularInstruments.Core.Module
 	}
 
 	/// <summary>
-	/// The module's simulated secure flash. Authorized writes go through the licence server, whose
-	/// stand-in refuses them all.
+	/// The module's simulated secure flash. Options are written to it only with the licence server's
+	/// authorization, and the server's stand-in refuses them all, so it holds none.
 	/// </summary>
 	public class SecureSettings
 	{
-		private readonly List<string> mOptions = new List<string>();
 		private readonly List<string> mStagedOptions = new List<string>();
 		private readonly string mHostId;
 
-		internal SecureSettings(string serialNumber, string hostId, string options)
+		internal SecureSettings(string serialNumber, string hostId)
 		{
 			SerialNumber = serialNumber;
 			ManufacturingNumber = serialNumber;
 			mHostId = hostId;
-			foreach (string entry in (options ?? string.Empty).Split(','))
-			{
-				string[] pair = entry.Split(new[] { '=' }, 2);
-				if (pair.Length == 2 && pair[0].Trim() == "Options")
-					mOptions.AddRange(pair[1].Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
-			}
 		}
 
 		/// <summary>A serial number waiting for an authorized write.</summary>
@@ -579,10 +571,10 @@ namespace Agilent.ModularInstruments.Core.Module
 
 		public string ManufacturingNumber { get; private set; }
 
-		/// <summary>The options held in flash, joined by ','.</summary>
+		/// <summary>The options held in flash: none, since no write is ever authorized.</summary>
 		public string OptionSummary
 		{
-			get { return string.Join(",", mOptions); }
+			get { return string.Empty; }
 		}
 
 		/// <summary>
@@ -617,11 +609,6 @@ namespace Agilent.ModularInstruments.Core.Module
 		public void Write(SecureWriteType type, string authorization)
 		{
 			throw new UnauthorizedAccessException("The licence server refused the " + type + " authorization.");
-		}
-
-		internal void ResetOptions()
-		{
-			mOptions.Clear();
 		}
 	}
 }

@@ -31,22 +31,23 @@ namespace Agilent.MimeVia.ModuleDriver.TRxModule
 	}
 
 	/// <summary>
-	/// Opens simulated modules; <c>simulate</c> is not read, since there is no hardware to open.
+	/// Opens simulated modules; <c>simulate</c> is not read, since there is no hardware to open, and
+	/// the simulation reads no option.
 	/// </summary>
 	public class TRxModuleFactory : ITRxModuleFactory
 	{
 		public IInstrument CreateModule(string address, string model, string options, bool simulate)
 		{
 			if (model == Transceiver.ReceiverGenericName)
-				return new ReceiverModule(address, options);
+				return new ReceiverModule(address);
 			if (model == Transceiver.SourceGenericName)
-				return new SourceModule(address, options);
+				return new SourceModule(address);
 			throw new ArgumentException("Unknown module model " + model);
 		}
 
 		public ITRxModule CreateTransceiver(string receiverAddress, string sourceAddress, string options, bool simulate)
 		{
-			return new Transceiver(new ReceiverModule(receiverAddress, options), new SourceModule(sourceAddress, options));
+			return new Transceiver(new ReceiverModule(receiverAddress), new SourceModule(sourceAddress));
 		}
 	}
 
@@ -127,11 +128,10 @@ namespace Agilent.MimeVia.ModuleDriver.TRxModule
 		}
 
 		/// <summary>
-		/// Clears the options held in flash.
+		/// Clears the options held in flash; the simulated flash holds none.
 		/// </summary>
 		public bool OptionReset()
 		{
-			SecureSettings.ResetOptions();
 			return true;
 		}
 
@@ -176,8 +176,8 @@ namespace Agilent.MimeVia.ModuleDriver.TRxModule.Receiver
 			{ "Digitizer", new Dictionary<string, string> { { "Control", "Run,0,1;Mode,1,2;Decimation,4,4" } } }
 		};
 
-		public ReceiverModule(string address, string options)
-			: base(Transceiver.ReceiverGenericName, "IReceiver", address, options, RegisterMap,
+		public ReceiverModule(string address)
+			: base(Transceiver.ReceiverGenericName, "IReceiver", address, RegisterMap,
 				ModuleEvent.Trigger, ModuleEvent.Unlocked, ModuleEvent.Overload)
 		{
 		}
@@ -197,8 +197,8 @@ namespace Agilent.MimeVia.ModuleDriver.TRxModule.Source
 			{ "Output", new Dictionary<string, string> { { "Level", "Enable,0,1;Power,1,8" } } }
 		};
 
-		public SourceModule(string address, string options)
-			: base(Transceiver.SourceGenericName, "ISource", address, options, RegisterMap,
+		public SourceModule(string address)
+			: base(Transceiver.SourceGenericName, "ISource", address, RegisterMap,
 				ModuleEvent.Trigger, ModuleEvent.Unlocked, ModuleEvent.Unleveled)
 		{
 		}
