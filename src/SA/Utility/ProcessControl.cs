@@ -368,7 +368,7 @@ namespace Agilent.SA.Utility
 				{
 					if (oProcessEntry.szExeFile.ToLower() == procname)
 					{
-						results.Add(hSnapshot);
+						results.Add(ProcessControl.OpenProcess(ProcessControl.PROCESS_QUERY_INFORMATION, 0, (int)oProcessEntry.th32ProcessID));
 					}
 				}
 				while (ProcessControl.Process32Next(hSnapshot,ref oProcessEntry) != 0);
