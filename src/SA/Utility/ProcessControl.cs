@@ -303,6 +303,7 @@ namespace Agilent.SA.Utility
 							if (iHandle != IntPtr.Zero)
 							{
 								ProcessControl.TerminateProcess(iHandle, 10);
+								ProcessControl.CloseHandle(iHandle);
 								if (!allInstances)
 									return true;
 
@@ -318,6 +319,7 @@ namespace Agilent.SA.Utility
 							if (iHandle != IntPtr.Zero)
 							{
 								ProcessControl.TerminateProcess(iHandle, 10);
+								ProcessControl.CloseHandle(iHandle);
 								if (!allInstances)
 									return true;
 							}
