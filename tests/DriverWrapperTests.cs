@@ -186,6 +186,8 @@ namespace Agilent.MimeVia.ModuleDriver.TRxModule.Sfp.Tests
 			Assert.Equal(string.Empty, driver.RegisterRecordingContents(Tx));
 			driver.RegisterRecordingLoad(Tx, path);
 			Assert.Equal(recorded, driver.RegisterRecordingContents(Tx));
+			driver.RegisterRecordingSave(Tx, path);
+			Assert.Equal(recorded, File.ReadAllText(path));
 
 			string printed = TempPath();
 			driver.RegisterRecordingPrint(Tx, printed);

@@ -400,7 +400,7 @@ namespace Agilent.MimeVia.ModuleDriver.TRxModule.Sfp
         }
         public override void RegisterRecordingSave(string model, string path)
         {
-            GetDriver(model).RecordingControl.Save(File.Open(path, FileMode.Append));
+            GetDriver(model).RecordingControl.Save(File.Open(path, FileMode.Create));
         }
         public override void RegisterRecordingLoad(string model, string path)
         {

@@ -118,7 +118,7 @@ namespace Agilent.MimeVia.ModuleDriver.TRxModule.Sfp
 			{
 				try
 				{
-					var iviKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\IVI");
+					using var iviKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\IVI");
 					var iviRootDir = iviKey.GetValue("IviStandardRootDir").ToString();
 					return Path.Combine(iviRootDir, "Drivers\\AgSimpleModule");
 				}

@@ -83,7 +83,7 @@ namespace Agilent.MimeVia.ModuleDriver.TRxModule.Sfp.Instrument
 				// Opens the key read-only. A missing key leaves key null and the check is skipped,
 				// and any exception from the registry read is swallowed, so construction always
 				// completes.
-				RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Agilent\\M9305", false);
+				using RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Agilent\\M9305", false);
 				if (key != null)
 				{
 					string installLocation = key.GetValue("InstallLocation", string.Empty) as string;
@@ -300,7 +300,7 @@ namespace Agilent.MimeVia.ModuleDriver.TRxModule.Sfp.Instrument
 			// Parses lics as entries separated by ';', each of the form module_option,serial. For
 			// example, with lics "M1_OPT1,S100;M1_OPT2,S200;junk" and serial "S100": the first
 			// entry is kept unless VerifyOptionLicense says OPT1 is already licensed, the second
-			// is dropped because S200 differs, and junk has no '_' and is skipped.
+			// is dropped because S200 differs, and junk has no '_' and is skipped, as is an entry with no ','.
 			foreach (string info in lics.Split(new []{ ';' }))
 			{
 				string[] pairs = info.Split(new[] { '_' });
@@ -310,6 +310,10 @@ namespace Agilent.MimeVia.ModuleDriver.TRxModule.Sfp.Instrument
 				}
 				string moduleName = pairs[0];
 				string[] upgradeOptionSerialNumber = pairs[1].Split(new[] { ',' });
+				if (upgradeOptionSerialNumber.Length <= 1)
+				{
+					continue;
+				}
 				string upgradeOption = upgradeOptionSerialNumber[0];
 				string serialNumber = upgradeOptionSerialNumber[1];
 				try
