@@ -37,7 +37,7 @@ namespace Agilent.MimeVia.ModuleDriver.TRxModule.Sfp
 
         public override IInstrument IviDriver
         {
-            get { return (IInstrument)mDriver; }
+            get { return mDriver; }
         }
 
         public CommonModule GetDriver(string model)
@@ -107,7 +107,7 @@ namespace Agilent.MimeVia.ModuleDriver.TRxModule.Sfp
             }
         }
 
-        static public string SoftwareModuleName { get { return "Agilent.MimeVia.ModuleDriver.TRxModule";; } }
+        static public string SoftwareModuleName { get { return "Agilent.MimeVia.ModuleDriver.TRxModule"; } }
 
         static public Dictionary<string, string> VidPidToModelMap
         {

@@ -106,7 +106,6 @@ namespace Agilent.MimeVia.ModuleDriver.TRxModule.Sfp
 		{
 			get
 			{
-				var modelNumber = ModelNumber;
 				return "M940x_ConfigurationGuide_5991-0368EN.pdf";
 			}
 		}
