@@ -191,11 +191,11 @@ namespace Agilent.MimeVia.ModuleDriver.TRxModule.Sfp.Instrument
 						return true;
 				}
 			}
-			catch (Exception e1)
+			catch (Exception e)
 			{
 				// Any failure from the casts or from a handler is reported together with the
 				// action's value, and the method then returns false.
-				ErrorReporter.ReportError(string.Format("Error handling action: {0}", action), e1);
+				ErrorReporter.ReportError(string.Format("Error handling action: {0}", action), e);
 			}
 
 			return false;
